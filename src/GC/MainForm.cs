@@ -1173,7 +1173,7 @@ namespace LorreNix.GC
 						// degrees, and 0 means no rotation is done.
 						uint sz = 2;
 						uint sv = 0;
-						err = cdAPI.CDGetImageItemProperty(hIterItem, 0x08001000u, ref sz, ref sv);
+						err = cdAPI.CDGetImageItemProperty(hIterItem, cdType.cdIMG_PROP_ROTATION_ANGLE, ref sz, ref sv);
 
 						if(sv != 0 && chkRotate.Checked)
 						{
@@ -1477,10 +1477,13 @@ namespace LorreNix.GC
 
 		private void HandleError(string _s, uint _err)
 		{
+			ShowMessage(_s + " (error 0x" + _err.ToString("X8") + ")");
+			lstDebug.Items.Add(statusBar.Panels[0].Text);
 		}
 
 		private void ShowMessage(string _sMessage)
 		{
+			statusBar.Panels[0].Text = _sMessage;
 		}
 
 		private void btnSettings_Click(object sender, System.EventArgs e)
