@@ -320,6 +320,38 @@ static unsigned exif_orientation(const char *path)
 	return result;
 }
 
+/* An enumerator over the entries of a folder: each entry an item, or with images set, the image
+ * items of each subfolder. */
+static cdError enum_folder(const char *path, int images, cdHandle *phEnum)
+{
+	struct dirent **names;
+	char *folder = strdup(path);
+	cdHandle h;
+	int n, i;
+	if (!phEnum) {
+		free(folder);
+		return cdINVALID_POINTER;
+	}
+	if ((n = scandir(folder, &names, not_dot, by_name)) < 0) {
+		free(folder);
+		return cdHANDLE_NOT_FOUND;
+	}
+	h = add(K_ENUM, NULL);
+	for (i = 0; i < n; i++) {
+		char *entry = join(folder, names[i]->d_name);
+		if (!images)
+			enum_push(h, find_or_add(K_ITEM, entry));
+		else if (is_dir(entry))
+			add_image_items(h, entry);
+		free(entry);
+		free(names[i]);
+	}
+	free(names);
+	free(folder);
+	*phEnum = h;
+	return cdOK;
+}
+
 static void *watch(void *arg)
 {
 	Watcher *w = arg;
@@ -499,30 +531,9 @@ cdError CDGetVolumeInfo(cdHandle hVolume, cdVolumeInfo *pInfo)
 cdError CDEnumItemReset(cdHandle hItem, uint32_t Depth, cdHandle *phEnum)
 {
 	Obj *o = get(hItem, K_FREE);
-	struct dirent **names;
-	char *folder;
-	cdHandle h;
-	int n, i;
-	if (!o || !o->path || (o->kind != K_VOLUME && o->kind != K_ITEM))
+	if (!o || (o->kind != K_VOLUME && o->kind != K_ITEM))
 		return cdINVALID_HANDLE;
-	if (!phEnum)
-		return cdINVALID_POINTER;
-	folder = strdup(o->path);
-	if ((n = scandir(folder, &names, not_dot, by_name)) < 0) {
-		free(folder);
-		return cdHANDLE_NOT_FOUND;
-	}
-	h = add(K_ENUM, NULL);
-	for (i = 0; i < n; i++) {
-		char *path = join(folder, names[i]->d_name);
-		enum_push(h, find_or_add(K_ITEM, path));
-		free(path);
-		free(names[i]);
-	}
-	free(names);
-	free(folder);
-	*phEnum = h;
-	return cdOK;
+	return enum_folder(o->path, 0, phEnum);
 }
 
 cdError CDEnumItemNext(cdHandle hEnum, cdHandle *phItem)
@@ -564,31 +575,9 @@ cdError CDGetItemInfo(cdHandle hItem, cdItemInfo *pInfo)
 cdError CDEnumImageItemReset(cdHandle hItem, uint32_t Depth, uint32_t Option, cdHandle *phEnum)
 {
 	Obj *o = get(hItem, K_ITEM);
-	struct dirent **names;
-	char *dcim;
-	cdHandle h;
-	int n, i;
 	if (!o)
 		return cdINVALID_HANDLE;
-	if (!phEnum)
-		return cdINVALID_POINTER;
-	dcim = strdup(o->path);
-	if ((n = scandir(dcim, &names, not_dot, by_name)) < 0) {
-		free(dcim);
-		return cdHANDLE_NOT_FOUND;
-	}
-	h = add(K_ENUM, NULL);
-	for (i = 0; i < n; i++) {
-		char *folder = join(dcim, names[i]->d_name);
-		if (is_dir(folder))
-			add_image_items(h, folder);
-		free(folder);
-		free(names[i]);
-	}
-	free(names);
-	free(dcim);
-	*phEnum = h;
-	return cdOK;
+	return enum_folder(o->path, 1, phEnum);
 }
 
 cdError CDGetImageItemCount(cdHandle hEnum, uint32_t *pCount)
