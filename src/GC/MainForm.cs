@@ -65,6 +65,8 @@ namespace LorreNix.GC
 		private uint hSource = 0;
 		private uint m_hFunc;
 		private uint m_EventID;
+		// Held here so the SDK's pointer to it stays valid while the camera is open.
+		private cdType.cdEventCallbackFunction event_callback;
 		private History alHistory;
 		private System.ComponentModel.IContainer components;
 
@@ -769,7 +771,7 @@ namespace LorreNix.GC
 				return false;
 			}
 
-			cdType.cdEventCallbackFunction event_callback = new cdType.cdEventCallbackFunction(EventCallBackFunction);
+			event_callback = new cdType.cdEventCallbackFunction(EventCallBackFunction);
 			cdAPI.CDRegisterEventCallbackFunction(hSource, event_callback, 0, ref m_hFunc);
 
 			err = cdAPI.CDLockUI(hSource);
