@@ -235,13 +235,17 @@ static int same_base(const char *a, const char *b)
 	return la == lb && strncmp(a, b, la) == 0;
 }
 
+/* A voice note or a thumbnail, which belongs to the file of the same base name. */
+static int is_note(const char *name)
+{
+	return strcasecmp(extension(name), ".WAV") == 0 || strcasecmp(extension(name), ".THM") == 0;
+}
+
 static int has_owner(struct dirent **names, int n, int i)
 {
 	int j;
 	for (j = 0; j < n; j++)
-		if (j != i && same_base(names[i]->d_name, names[j]->d_name)
-			&& strcasecmp(extension(names[j]->d_name), ".WAV") != 0
-			&& strcasecmp(extension(names[j]->d_name), ".THM") != 0)
+		if (j != i && same_base(names[i]->d_name, names[j]->d_name) && !is_note(names[j]->d_name))
 			return 1;
 	return 0;
 }
@@ -254,7 +258,7 @@ static void add_image_items(cdHandle hEnum, const char *folder)
 	for (i = 0; i < n; i++) {
 		const char *name = names[i]->d_name, *ext = extension(name);
 		char *path = join(folder, name);
-		if (!is_dir(path) && !((strcasecmp(ext, ".WAV") == 0 || strcasecmp(ext, ".THM") == 0) && has_owner(names, n, i))) {
+		if (!is_dir(path) && !(is_note(name) && has_owner(names, n, i))) {
 			cdHandle h = find_or_add(K_IMAGE, path);
 			Obj *o = &objs[h - 1];
 			free(o->sound);
@@ -325,13 +329,12 @@ static unsigned exif_orientation(const char *path)
 static cdError enum_folder(const char *path, int images, cdHandle *phEnum)
 {
 	struct dirent **names;
-	char *folder = strdup(path);
+	char *folder;
 	cdHandle h;
 	int n, i;
-	if (!phEnum) {
-		free(folder);
+	if (!phEnum)
 		return cdINVALID_POINTER;
-	}
+	folder = strdup(path);
 	if ((n = scandir(folder, &names, not_dot, by_name)) < 0) {
 		free(folder);
 		return cdHANDLE_NOT_FOUND;
@@ -394,10 +397,11 @@ cdError CDGetSDKVersion(cdVersionInfo *pVersion)
 
 cdError CDEnumDeviceReset(uint32_t Kind, cdHandle *phEnum)
 {
-	char *card = card_folder();
+	char *card;
 	cdHandle h;
 	if (!phEnum)
 		return cdINVALID_POINTER;
+	card = card_folder();
 	h = add(K_ENUM, NULL);
 	if (card && is_dir(card))
 		enum_push(h, find_or_add(K_ITEM, card));
