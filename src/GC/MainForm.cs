@@ -566,11 +566,11 @@ namespace LorreNix.GC
 			// search to the first one.
 			if(bFirstTime && bDoAuto)
 			{
+				bFirstTime = false;
 				if(StartSDK())
 				{
 					FillCameraSelectComboBox();
 				}
-				bFirstTime = false;
 			}
 		}
 
