@@ -109,7 +109,7 @@ namespace LorreNix.GC.Tests
 		}
 
 		[Fact]
-		public void CardWithoutDcimEndsInError_EmptyCardShowsNoImages()
+		public void CardWithoutDcimEndsInErrorAndLeavesTheWindowUsable_EmptyCardShowsNoImages()
 		{
 			using (Session s = new Session())
 			{
@@ -123,10 +123,16 @@ namespace LorreNix.GC.Tests
 				Assert.Contains(s.Status, s.Form.lstDebug.Items.Cast<object>());
 				Assert.Empty(s.Boxes);
 
+				s.Answers.Enqueue("Yes");
+				s.Click("btnDeleteAll");
+				Assert.True(s.Get<Button>("btnTransfer").Enabled && s.Get<Button>("btnDeleteAll").Enabled);
+
 				Directory.CreateDirectory(s.Images);
 				s.Click("btnTransfer");
-				Assert.Equal(new string[] { "No images!" }, s.Boxes);
+				Assert.Equal(new string[] { "Do you really want to delete all images?", "No images!" }, s.Boxes);
 				Assert.Equal("Transfered 0 images.", s.Text("lblTransferStatus"));
+				s.Click("btnClose");
+				Assert.True(s.Form.IsDisposed);
 			}
 		}
 

@@ -1331,15 +1331,15 @@ namespace LorreNix.GC
 			{
 				return true;
 			}
+			if (!this.Prepare(ref hEnum, ref ImageNum, ref hItem))
+				return false;
+
 			bDoingSomething = true;
 			btnConnect.Enabled = false;
 			btnTransfer.Enabled = false;
 			btnDeleteAll.Enabled = false;
 			btnCancel.Enabled = true;
 			
-			if (!this.Prepare(ref hEnum, ref ImageNum, ref hItem))
-				return false;
-
 			while (cdAPI.CDEnumImageItemNext(hEnum, ref hIterItem) == cdType.cdErrorCode.CD_OK)
 			{
 
