@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -28,6 +29,12 @@ namespace LorreNix.GC.Tests
 
 				Assert.Equal("Transfered 1 images.", s.Text("lblTransferStatus"));
 				Assert.Equal(new string[] { "2004-05-06/IMG_0002.JPG" }, s.DestFiles());
+				Assert.Equal(new object[] { "IMG_0001.JPG", "IMG_0002.JPG" }, History.LoadFromFile().ToArray());
+
+				// A save that fails keeps the saved history.
+				h = History.LoadFromFile();
+				h.Add(new Hashtable());
+				Assert.False(h.SaveToFile());
 				Assert.Equal(new object[] { "IMG_0001.JPG", "IMG_0002.JPG" }, History.LoadFromFile().ToArray());
 			}
 		}

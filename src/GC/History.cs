@@ -28,12 +28,18 @@ namespace LorreNix.GC
 				Directory.CreateDirectory(Path.GetDirectoryName(sFileName));
 			}
 
-			TextWriter writer = new StreamWriter(sFileName);
+			// Serialized in memory first, so a failure leaves the saved history as it was.
+			MemoryStream stream = new MemoryStream();
+			TextWriter writer = new StreamWriter(stream);
 			XmlSerializer xs = new XmlSerializer(typeof(History));
 
 			try 
 			{
 				xs.Serialize(writer, this);
+				writer.Flush();
+				FileStream file = new FileStream(sFileName, FileMode.Create);
+				stream.WriteTo(file);
+				file.Close();
 				// The finally block still closes the writer after this return.
 				return true;
 			}
