@@ -56,6 +56,9 @@ namespace LorreNix.GC.Tests
 				s.AddFile("IMG_0002.JPG", Session.Jpeg(0));
 				s.AddFile("IMG_0002.WAV", new byte[100]);
 				s.AddFile("MVI_0003.AVI", new byte[5000]);
+				byte[] damaged = Session.Jpeg(6);
+				Array.Resize(ref damaged, damaged.Length / 2);
+				s.AddFile("IMG_0004.JPG", damaged);
 				s.WriteSettings(null);
 				s.Start();
 				s.Click("btnConnect");
@@ -64,16 +67,17 @@ namespace LorreNix.GC.Tests
 				s.Get<Label>("lblTransferImageStatus").TextChanged += delegate { labels.Add(s.Text("lblTransferImageStatus")); };
 				s.Click("btnTransfer");
 
-				Assert.Equal("Transfered 3 images.", s.Text("lblTransferStatus"));
-				Assert.Equal(new string[] { "IMG_0001_R.JPG", "IMG_0002.JPG", "IMG_0002.WAV", "MVI_0003.AVI" }, s.DestFiles());
+				Assert.Equal("Transfered 4 images.", s.Text("lblTransferStatus"));
+				// A picture that jpegtran cannot rotate keeps its original.
+				Assert.Equal(new string[] { "IMG_0001_R.JPG", "IMG_0002.JPG", "IMG_0002.WAV", "IMG_0004.JPG", "MVI_0003.AVI" }, s.DestFiles());
 				using (Image rotated = Image.FromStream(new MemoryStream(File.ReadAllBytes(Path.Combine(s.Dest, "IMG_0001_R.JPG")))))
 					Assert.Equal(new Size(16, 32), rotated.Size);
-				Assert.Contains("Transfering image 1 of 3.", labels);
-				Assert.Contains("Transfering image 3 of 3.", labels);
+				Assert.Contains("Transfering image 1 of 4.", labels);
+				Assert.Contains("Transfering image 4 of 4.", labels);
 				Assert.Contains("Transfering: 50%", labels);
-				Assert.Equal(3, s.Get<ProgressBar>("pbTransfer").Value);
+				Assert.Equal(4, s.Get<ProgressBar>("pbTransfer").Value);
 				History h = History.LoadFromFile();
-				Assert.Equal(new object[] { "IMG_0001.JPG", "IMG_0002.JPG", "MVI_0003.AVI" }, h.ToArray());
+				Assert.Equal(new object[] { "IMG_0001.JPG", "IMG_0002.JPG", "IMG_0004.JPG", "MVI_0003.AVI" }, h.ToArray());
 			}
 		}
 

@@ -1181,8 +1181,8 @@ namespace LorreNix.GC
 						{
 							// The output gets an "_R" suffix before the extension, e.g.
 							// IMG_0001.JPG becomes IMG_0001_R.JPG in the same folder.
-							RotateImage(Path.Combine(sPathDate, pInfo.Name), Path.Combine(sPathDate, Path.GetFileNameWithoutExtension(pInfo.Name) + "_R" + Path.GetExtension(pInfo.Name)), Convert.ToInt16(sv));
-							if(chkDeleteOriginalAfterRotate.Checked)
+							bool bRotated = RotateImage(Path.Combine(sPathDate, pInfo.Name), Path.Combine(sPathDate, Path.GetFileNameWithoutExtension(pInfo.Name) + "_R" + Path.GetExtension(pInfo.Name)), Convert.ToInt16(sv));
+							if(bRotated && chkDeleteOriginalAfterRotate.Checked)
 							{
 								File.Delete(Path.Combine(sPathDate, pInfo.Name));
 							}
@@ -1417,8 +1417,12 @@ namespace LorreNix.GC
 			return true;
 		}
 
-		private void RotateImage(string _sFileNameIn, string _sFileNameOut, int _iDegrees)
+		/// <summary>
+		/// Returns true when jpegtran made the rotated copy, so the caller may delete the original.
+		/// </summary>
+		private bool RotateImage(string _sFileNameIn, string _sFileNameOut, int _iDegrees)
 		{
+			bool bRotated = false;
 			lblTransferImageStatus.Text = "Rotating image.";
 			try
 			{
@@ -1431,6 +1435,7 @@ namespace LorreNix.GC
 				// Waits so the rotated file is complete before jpegexiforient reads it and before
 				// the caller may delete the original.
 				p1.WaitForExit();
+				bRotated = (p1.ExitCode == 0);
 			}
 			catch
 			{
@@ -1453,6 +1458,7 @@ namespace LorreNix.GC
 			{
 				MessageBox.Show("Error rotating image!", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
+			return bRotated;
 		}
 
 		private void ShowDestinationFolder()
