@@ -1205,12 +1205,13 @@ namespace LorreNix.GC
 					}
 				}
 				
-				// Cancel is checked only between items, so the current file always finishes first.
+				// Cancel is checked only between items, so the current file always finishes first
+				// and is counted.
+				nTransfered++;
 				if(bCancel == true)
 				{
 					break;
 				}
-				nTransfered++;
 				//Move to the next image (if any)
 			}
 
