@@ -595,7 +595,8 @@ namespace LorreNix.GC
 
 		private void MainForm_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			if(e.KeyCode == Keys.F5)
+			// A search while connected would open the camera again with automatic connect.
+			if(e.KeyCode == Keys.F5 && !bConnected)
 			{
 				btnConnect.Enabled = FillCameraSelectComboBox();
 			}
