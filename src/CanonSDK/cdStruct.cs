@@ -58,11 +58,6 @@ namespace LorreNix.CanonSDK
 	{
 		public cdType(){}
 
-		public class cdErrorCode
-		{
-			public const uint CD_OK = cdError.cdOK;
-		}
-
 		#region Public Dataformats
 
 		//////////////////////////////

@@ -612,7 +612,7 @@ namespace LorreNix.GC
 			info.Size = (UInt16)Marshal.SizeOf(info);
 
 			err = cdAPI.CDStartSDK(ref info, 0);
-			if (err != cdType.cdErrorCode.CD_OK)
+			if (err != cdError.cdOK)
 			{
 				HandleError("CDStartSDK", err);
 				return false;
@@ -622,7 +622,7 @@ namespace LorreNix.GC
 			info2.Size = 40;
 
 			err = cdAPI.CDGetSDKVersion(ref info2);
-			if (err != cdType.cdErrorCode.CD_OK)
+			if (err != cdError.cdOK)
 			{
 				HandleError("CDGetSDKVersion", err);
 				return false;
@@ -637,7 +637,7 @@ namespace LorreNix.GC
 			uint err;
 
 			err = cdAPI.CDFinishSDK();
-			if (err != cdType.cdErrorCode.CD_OK)
+			if (err != cdError.cdOK)
 			{
 				HandleError("CDFinishSDK", err);
 				return false;
@@ -660,7 +660,7 @@ namespace LorreNix.GC
 			this.cmxConnectCamera.Items.Clear();
 			
 			err = cdAPI.CDEnumDeviceReset(1u, ref hEnum);
-			if (err != cdType.cdErrorCode.CD_OK)
+			if (err != cdError.cdOK)
 			{
 				HandleError("CDEnumDeviceReset", err);
 				btnConnect.Text = "&Refresh";
@@ -668,7 +668,7 @@ namespace LorreNix.GC
 			}
 
 			err = cdAPI.CDGetDeviceCount(hEnum, ref cnt);
-			if (err != cdType.cdErrorCode.CD_OK)
+			if (err != cdError.cdOK)
 			{
 				HandleError("CDGetDeviceCount", err);
 				btnConnect.Text = "&Refresh";
@@ -679,7 +679,7 @@ namespace LorreNix.GC
 			for (int i=0; i<cnt; i++)
 			{
 				err = cdAPI.CDEnumDeviceNext(hEnum, ref info);
-				if (err == cdType.cdErrorCode.CD_OK)
+				if (err == cdError.cdOK)
 				{
 					if (i==0)
 					{
@@ -711,7 +711,7 @@ namespace LorreNix.GC
 			{
 				err = cdAPI.CDEnumDeviceRelease(hEnum);
 				hEnum = 0;
-				if (err != cdType.cdErrorCode.CD_OK)
+				if (err != cdError.cdOK)
 				{
 					HandleError("CDEnumDeviceRelease", err);
 					btnConnect.Text = "&Connect";
@@ -766,7 +766,7 @@ namespace LorreNix.GC
 		private bool ConnectToCamera()
 		{	
 			uint err = cdAPI.CDOpenSource(ref pSourceInfo, ref hSource);
-			if (err != cdType.cdErrorCode.CD_OK)
+			if (err != cdError.cdOK)
 			{
 				this.HandleError("CDOpenSource", err);
 				return false;
@@ -776,7 +776,7 @@ namespace LorreNix.GC
 			cdAPI.CDRegisterEventCallbackFunction(hSource, event_callback, 0, ref m_hFunc);
 
 			err = cdAPI.CDLockUI(hSource);
-			if (err != cdType.cdErrorCode.CD_OK)
+			if (err != cdError.cdOK)
 			{
 				this.HandleError("CDLockUI", err);
 			}
@@ -788,13 +788,13 @@ namespace LorreNix.GC
 		private bool DisconnectFromCamera()
 		{
 			uint err = cdAPI.CDUnlockUI(hSource);
-			if (err != cdType.cdErrorCode.CD_OK)
+			if (err != cdError.cdOK)
 			{
 				this.HandleError("CDUnlockUI", err);
 			}
 
 			err = cdAPI.CDCloseSource(hSource);
-			if (err != cdType.cdErrorCode.CD_OK)
+			if (err != cdError.cdOK)
 			{
 				this.HandleError("CDCloseSource", err);
 				return false;
@@ -859,7 +859,7 @@ namespace LorreNix.GC
 		public UInt32 EventCallBackFunction(uint EventID , string pData , uint DataSize , uint Context)
 		{
 			m_EventID = EventID;
-			return cdType.cdErrorCode.CD_OK;
+			return cdError.cdOK;
 		}
 
 		private void timer_Tick(object sender, System.EventArgs e)
@@ -889,11 +889,11 @@ namespace LorreNix.GC
 
 			//Get a volume enumerator. 
 			cdAPI.CDEnumVolumeReset(hSource, ref hEnum);
-			err = cdType.cdErrorCode.CD_OK;
-			while (cdAPI.CDEnumVolumeNext(hEnum, ref hItm) == cdType.cdErrorCode.CD_OK)
+			err = cdError.cdOK;
+			while (cdAPI.CDEnumVolumeNext(hEnum, ref hItm) == cdError.cdOK)
 			{
 				err = cdAPI.CDGetVolumeInfo(hItm, ref info);
-				if (err != cdType.cdErrorCode.CD_OK)
+				if (err != cdError.cdOK)
 				{
 					this.HandleError("CDGetVolumeInfo", err);
 					return false;
@@ -902,7 +902,7 @@ namespace LorreNix.GC
 				{
 					//Get the Picture folder
 					err = FindDCIMFolder(hItm, ref hItem);
-					if (err != cdType.cdErrorCode.CD_OK)
+					if (err != cdError.cdOK)
 					{
 						this.HandleError("FindDCIMFolder", err);
 						return false;
@@ -924,14 +924,14 @@ namespace LorreNix.GC
 
 			//Get item Enumerator. 
 			err = cdAPI.CDEnumImageItemReset(hItem, 2u, 65536u, ref hEnumImage);
-			if (err != cdType.cdErrorCode.CD_OK)
+			if (err != cdError.cdOK)
 			{
 				this.HandleError("CDEnumItemReset", err);
 				return false;
 			}
 			
 			err = cdAPI.CDGetImageItemCount(hEnumImage, ref ImageNum);
-			if (err != cdType.cdErrorCode.CD_OK)
+			if (err != cdError.cdOK)
 			{
 				this.HandleError("CDEnumItemReset", err);
 				return false;
@@ -1065,10 +1065,10 @@ namespace LorreNix.GC
 			//Transfer the images one by one
 			if(ImageNum == 0) return 0;
 
-			while (cdAPI.CDEnumImageItemNext(hEnum, ref hIterItem) == cdType.cdErrorCode.CD_OK)
+			while (cdAPI.CDEnumImageItemNext(hEnum, ref hIterItem) == cdError.cdOK)
 			{
 				err = cdAPI.CDGetItemInfo(hIterItem, ref pInfo);
-				if (err != cdType.cdErrorCode.CD_OK)
+				if (err != cdError.cdOK)
 				{
 					this.HandleError("CDEnumItemReset", err);
 					return -2;
@@ -1089,7 +1089,7 @@ namespace LorreNix.GC
 				{
 					//Open the image
 					err = cdAPI.CDOpenImage(hIterItem);
-					if (err != cdType.cdErrorCode.CD_OK)
+					if (err != cdError.cdOK)
 					{
 						this.HandleError("CDOpenImage", err);
 						return -3;
@@ -1097,14 +1097,14 @@ namespace LorreNix.GC
 
 					//Get the Picture (video). For old models use CDMovie.
 					err = cdAPI.CDGetPicture(hIterItem, ref hItemImage);
-					if (err != cdType.cdErrorCode.CD_OK)
+					if (err != cdError.cdOK)
 					{
 						// Only this one error code falls back to CDGetMovie; any other failure
 						// ends the transfer with -4.
 						if(err == 0x0C0000F2u)
 						{
 							err = cdAPI.CDGetMovie(hIterItem, ref hItemImage);
-							if (err != cdType.cdErrorCode.CD_OK)
+							if (err != cdError.cdOK)
 							{
 								this.HandleError("CDGetMovie", err);
 								return -4;
@@ -1138,7 +1138,7 @@ namespace LorreNix.GC
 						storage.Type = 0u;
 						storage.u.lpszFileName = Path.Combine(sPathDate, pInfo.Name);
 						err = cdAPI.CDGetImageData(hItemImage, ref storage, _callback, 0, 3u);
-						if (err != cdType.cdErrorCode.CD_OK)
+						if (err != cdError.cdOK)
 						{
 							this.HandleError("CDGetImageData", err);
 							return -5;
@@ -1151,7 +1151,7 @@ namespace LorreNix.GC
 						if(pInfo.numSound > 0)
 						{
 							err = cdAPI.CDGetSound(hIterItem, ref hItemImage);
-							if (err != cdType.cdErrorCode.CD_OK)
+							if (err != cdError.cdOK)
 							{
 								this.HandleError("CDGetSound", err);
 							}
@@ -1162,7 +1162,7 @@ namespace LorreNix.GC
 								// IMG_0001.JPG gives IMG_0001.WAV.
 								storage.u.lpszFileName = Path.ChangeExtension(Path.Combine(sPathDate, pInfo.Name), ".WAV");
 								err = cdAPI.CDGetImageData(hItemImage, ref storage, _callback, 0, 3u);
-								if (err != cdType.cdErrorCode.CD_OK)
+								if (err != cdError.cdOK)
 								{
 									this.HandleError("CDGetImageData", err);
 									return -5;
@@ -1199,7 +1199,7 @@ namespace LorreNix.GC
 					}
 
 					err = cdAPI.CDCloseImage(hIterItem);
-					if (err != cdType.cdErrorCode.CD_OK)
+					if (err != cdError.cdOK)
 					{
 						this.HandleError("CDCloseImage", err);
 						return -6;
@@ -1221,7 +1221,7 @@ namespace LorreNix.GC
 
 			//Release iter
 			err = cdAPI.CDEnumImageItemRelease(hEnum);
-			if (err != cdType.cdErrorCode.CD_OK)
+			if (err != cdError.cdOK)
 			{
 				this.HandleError("CDEnumImageItemRelease", err);
 				return -7;
@@ -1242,16 +1242,16 @@ namespace LorreNix.GC
 
 			hRetItem = 0;
 			err = cdAPI.CDEnumItemReset(hVolume, 1u, ref hEnum);
-			if (err != cdType.cdErrorCode.CD_OK)
+			if (err != cdError.cdOK)
 			{
 				this.HandleError("CDEnumItemReset", err);
 				return err;
 			}
 
-			while (cdAPI.CDEnumItemNext(hEnum, ref hItem) == cdType.cdErrorCode.CD_OK)
+			while (cdAPI.CDEnumItemNext(hEnum, ref hItem) == cdError.cdOK)
 			{
 				err = cdAPI.CDGetItemInfo(hItem, ref info);
-				if (err != cdType.cdErrorCode.CD_OK)
+				if (err != cdError.cdOK)
 				{
 					this.HandleError("CDGetItemInfo", err);
 					return err;
@@ -1266,15 +1266,15 @@ namespace LorreNix.GC
 
 			//Release iter
 			err = cdAPI.CDEnumItemRelease(hEnum);
-			if (err != cdType.cdErrorCode.CD_OK)
+			if (err != cdError.cdOK)
 			{
 				this.HandleError("CDEnumItemRelease", err);
 				return err;
 			}
 
-			// Returns CD_OK even when no DCIM folder is found. hRetItem then stays 0, which
+			// Returns cdOK even when no DCIM folder is found. hRetItem then stays 0, which
 			// Prepare checks.
-			return cdType.cdErrorCode.CD_OK;
+			return cdError.cdOK;
 		}
 		
 		private void ProgressCallbackFunction(uint Progress , ushort cdProgressStatus, uint Context)
@@ -1342,11 +1342,11 @@ namespace LorreNix.GC
 			btnDeleteAll.Enabled = false;
 			btnCancel.Enabled = true;
 			
-			while (cdAPI.CDEnumImageItemNext(hEnum, ref hIterItem) == cdType.cdErrorCode.CD_OK)
+			while (cdAPI.CDEnumImageItemNext(hEnum, ref hIterItem) == cdError.cdOK)
 			{
 
 				err = cdAPI.CDGetItemInfo(hIterItem, ref info);
-				if (err != cdType.cdErrorCode.CD_OK)
+				if (err != cdError.cdOK)
 				{
 					this.HandleError("CDEnumItemReset", err);
 					return false;
@@ -1362,7 +1362,7 @@ namespace LorreNix.GC
 					err = cdAPI.CDDeleteImage(hItem, hIterItem);
 					Application.DoEvents();
 					System.Threading.Thread.Sleep(new TimeSpan(0, 0, 0, 0, 1));
-					if (err != cdType.cdErrorCode.CD_OK)
+					if (err != cdError.cdOK)
 					{
 						this.HandleError("CDDeleteImage", err);
 						// A protected image shows a warning and the loop moves on. Only error 0x60
@@ -1390,7 +1390,7 @@ namespace LorreNix.GC
 
 			//Release iter
 			err = cdAPI.CDEnumImageItemRelease(hEnum);
-			if (err != cdType.cdErrorCode.CD_OK)
+			if (err != cdError.cdOK)
 			{
 				this.HandleError("CDEnumImageItemRelease", err);
 				return false;
