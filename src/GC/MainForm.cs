@@ -866,7 +866,7 @@ namespace LorreNix.GC
 		{
 			// Any bit set within this mask is taken as the camera going away, as the message below
 			// says.
-			if((m_EventID & 0x000F0000u) > 0)
+			if((m_EventID & cdEvent.cdEVENT_SEVERITY_MASK) > 0)
 			{
 				// Cleared first so later ticks, which still fire while the message box is open, do
 				// not handle the same event again.
@@ -923,7 +923,7 @@ namespace LorreNix.GC
 			}
 
 			//Get item Enumerator. 
-			err = cdAPI.CDEnumImageItemReset(hItem, 2u, 65536u, ref hEnumImage);
+			err = cdAPI.CDEnumImageItemReset(hItem, 2u, cdType.cdENUM_ALL_ITEM, ref hEnumImage);
 			if (err != cdError.cdOK)
 			{
 				this.HandleError("CDEnumItemReset", err);
@@ -1085,7 +1085,7 @@ namespace LorreNix.GC
 				}
 
 				//If it is a video file do nothing.
-				if(pInfo.Type == 2u)
+				if(pInfo.Type == cdType.cdITEM_TYPE_IMAGE_ITEM)
 				{
 					//Open the image
 					err = cdAPI.CDOpenImage(hIterItem);
@@ -1101,7 +1101,7 @@ namespace LorreNix.GC
 					{
 						// Only this one error code falls back to CDGetMovie; any other failure
 						// ends the transfer with -4.
-						if(err == 0x0C0000F2u)
+						if(err == cdError.cdHANDLE_NOT_FOUND)
 						{
 							err = cdAPI.CDGetMovie(hIterItem, ref hItemImage);
 							if (err != cdError.cdOK)
@@ -1135,7 +1135,7 @@ namespace LorreNix.GC
 					//Get the image data
 					if((chkTransferOnlyNew.Checked && alHistory.IndexOf(pInfo.Name)<0) || (chkTransferOnlyNew.Checked == false))
 					{
-						storage.Type = 0u;
+						storage.Type = cdType.cdMEMTYPE_FILE;
 						storage.u.lpszFileName = Path.Combine(sPathDate, pInfo.Name);
 						err = cdAPI.CDGetImageData(hItemImage, ref storage, _callback, 0, 3u);
 						if (err != cdError.cdOK)
@@ -1157,7 +1157,7 @@ namespace LorreNix.GC
 							}
 							else
 							{
-								storage.Type = 0u;
+								storage.Type = cdType.cdMEMTYPE_FILE;
 								// The voice note keeps the photo name with a .WAV extension, e.g.
 								// IMG_0001.JPG gives IMG_0001.WAV.
 								storage.u.lpszFileName = Path.ChangeExtension(Path.Combine(sPathDate, pInfo.Name), ".WAV");
@@ -1356,8 +1356,8 @@ namespace LorreNix.GC
 				lblDeleteStatus.Text = "Deleting image " + (nDeleted).ToString() + " of " + ImageNum.ToString() + "."; 
 				lstDebug.Items.Add(info.Name + " " + hIterItem);
 
-				// Only items of type 2 are deleted, the same type Transfer copies.
-				if(info.Type == 2u)
+				// Only image items are deleted, the same type Transfer copies.
+				if(info.Type == cdType.cdITEM_TYPE_IMAGE_ITEM)
 				{
 					err = cdAPI.CDDeleteImage(hItem, hIterItem);
 					Application.DoEvents();
@@ -1365,13 +1365,13 @@ namespace LorreNix.GC
 					if (err != cdError.cdOK)
 					{
 						this.HandleError("CDDeleteImage", err);
-						// A protected image shows a warning and the loop moves on. Only error 0x60
-						// stops the deletion.
-						if(err == 0x0C000009u)
+						// A protected image shows a warning and the loop moves on. Only
+						// cdINVALID_PARAMETER stops the deletion.
+						if(err == cdError.cdPROTECTION_VIOLATION)
 						{
 							MessageBox.Show("Picture is protected!", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 						}
-						if(err == 0x60u)
+						if(err == cdError.cdINVALID_PARAMETER)
 						{
 							return false;
 						}
