@@ -173,7 +173,7 @@ namespace LorreNix.GC
 			this.llEmail.TabStop = true;
 			this.llEmail.Text = "getcanon@author-site.example";
 			this.llEmail.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
-			this.llEmail.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.lblEmail_LinkClicked);
+			this.llEmail.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.llEmail_LinkClicked);
 			// 
 			// lblProductName
 			// 
@@ -246,7 +246,7 @@ namespace LorreNix.GC
 			Process.Start(this.llWeb.Text);
 		}
 
-		private void lblEmail_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
+		private void llEmail_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
 			// The label must hold a bare address because the mailto: prefix is added here.
 			Process.Start("mailto:" + this.llEmail.Text);

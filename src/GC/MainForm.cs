@@ -883,16 +883,16 @@ namespace LorreNix.GC
 		{
 			uint err;
 			uint hEnum = 0;
-			uint hItm = 0;
+			uint hVolume = 0;
 		
 			cdType.cdVolumeInfo info = new cdType.cdVolumeInfo();
 
 			//Get a volume enumerator. 
 			cdAPI.CDEnumVolumeReset(hSource, ref hEnum);
 			err = cdError.cdOK;
-			while (cdAPI.CDEnumVolumeNext(hEnum, ref hItm) == cdError.cdOK)
+			while (cdAPI.CDEnumVolumeNext(hEnum, ref hVolume) == cdError.cdOK)
 			{
-				err = cdAPI.CDGetVolumeInfo(hItm, ref info);
+				err = cdAPI.CDGetVolumeInfo(hVolume, ref info);
 				if (err != cdError.cdOK)
 				{
 					this.HandleError("CDGetVolumeInfo", err);
@@ -901,7 +901,7 @@ namespace LorreNix.GC
 				if (info.TotalSpace != 0)
 				{
 					//Get the Picture folder
-					err = FindDCIMFolder(hItm, ref hItem);
+					err = FindDCIMFolder(hVolume, ref hItem);
 					if (err != cdError.cdOK)
 					{
 						this.HandleError("FindDCIMFolder", err);
@@ -1603,12 +1603,12 @@ namespace LorreNix.GC
 			AboutForm.ShowDialog();
 		}
 
-		private DateTime ConvertToDateTime(uint _uint)
+		private DateTime ConvertToDateTime(uint _uTimeStamp)
 		{
 			// Worked example: a value of 86400 adds one day to dateInit, giving the subfolder name
 			// 1970-01-02.
 			DateTime dateInit = new DateTime(1970,1,1,1,0,3,0);
-			return dateInit.AddSeconds(Convert.ToDouble(_uint));
+			return dateInit.AddSeconds(Convert.ToDouble(_uTimeStamp));
 		}
 	}
 }
