@@ -1515,8 +1515,7 @@ namespace LorreNix.GC
 
 		private void btnSettingsSave_Click(object sender, System.EventArgs e)
 		{
-			Settings sett = SettingsGet();
-			sett.SaveToFile();
+			SettingsGet().SaveToFile();
 		}
 
 		private void chkRotate_CheckedChanged(object sender, System.EventArgs e)
@@ -1599,8 +1598,7 @@ namespace LorreNix.GC
 
 		private void statusBar_Click(object sender, System.EventArgs e)
 		{
-			AboutForm AboutForm = new AboutForm();
-			AboutForm.ShowDialog();
+			new AboutForm().ShowDialog();
 		}
 
 		private DateTime ConvertToDateTime(uint _uTimeStamp)
