@@ -1606,7 +1606,7 @@ namespace LorreNix.GC
 			// Worked example: a value of 86400 adds one day to dateInit, giving the subfolder name
 			// 1970-01-02.
 			DateTime dateInit = new DateTime(1970,1,1,1,0,3,0);
-			return dateInit.AddSeconds(Convert.ToDouble(_uTimeStamp));
+			return dateInit.AddSeconds(_uTimeStamp);
 		}
 	}
 }
